@@ -1,0 +1,10 @@
+namespace EVSANO.FileStorage.Contracts.Enums
+{
+    public enum FileAccessType
+    {
+        Public,
+        Private,
+        ForAuth,
+        ForRoles
+    }
+}
