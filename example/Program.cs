@@ -37,7 +37,7 @@ namespace EVSANO.FileStorage.FileSystem.Example
             foreach (var model in created)
             {
                 var file = await fileManager.FindByIdAsync(model.Id);
-                var extension = new U1BinaryFile { FileName = file.FileName }.GetExtension();
+                var extension = new BinaryFile { FileName = file.FileName }.GetExtension();
 
                 Console.WriteLine($"{model.Id}  {file.FileName}  {extension}  {file.Bytes.Length} bytes  {file.CreationTime:yyyy-MM-dd HH:mm:ss}");
             }

@@ -47,7 +47,7 @@ namespace EVSANO.FileStorage.FileSystem.Tests
             var created = await _fileManager.CreateAsync(Data("a.txt", FileAccessType.Private, "alice"));
 
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(DiskPath(created.Id)));
-            Assert.Equal("a.txt", (await _dataStore.GetAsync<U1BinaryFile, Guid>(created.Id)).FileName);
+            Assert.Equal("a.txt", (await _dataStore.GetAsync<BinaryFile, Guid>(created.Id)).FileName);
             Assert.Equal(("a.txt", FileAccessType.Private, "alice"), (created.Name, created.AccessType, created.AuthorId));
             Assert.InRange(created.CreationTime, before, DateTime.Now);
         }
@@ -82,7 +82,7 @@ namespace EVSANO.FileStorage.FileSystem.Tests
 
             var updated = await _fileManager.UpdateAsync(created.Id, model, "alice");
 
-            var entity = await _dataStore.GetAsync<U1BinaryFile, Guid>(created.Id);
+            var entity = await _dataStore.GetAsync<BinaryFile, Guid>(created.Id);
             Assert.Equal(entity.ChangedTime, updated.CreationTime);
             Assert.Equal(("b.bin", FileAccessType.Public, "bob"), (updated.Name, updated.AccessType, updated.AuthorId));
             Assert.Equal(new byte[] { 9 }, (await _fileManager.FindByIdAsync(created.Id)).Bytes);
@@ -102,9 +102,9 @@ namespace EVSANO.FileStorage.FileSystem.Tests
         [Fact]
         public void GetExtension_GivesExtensionEmptyOrNull()
         {
-            Assert.Equal(".txt", new U1BinaryFile { FileName = "a.b.txt" }.GetExtension());
-            Assert.Equal("", new U1BinaryFile { FileName = "readme" }.GetExtension());
-            Assert.Null(((U1BinaryFile)null).GetExtension());
+            Assert.Equal(".txt", new BinaryFile { FileName = "a.b.txt" }.GetExtension());
+            Assert.Equal("", new BinaryFile { FileName = "readme" }.GetExtension());
+            Assert.Null(((BinaryFile)null).GetExtension());
         }
 
         [Fact]

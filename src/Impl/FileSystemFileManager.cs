@@ -25,7 +25,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
 
         public async Task<FileModel> CreateAsync(FileDataModel model)
         {
-            var file = new U1BinaryFile
+            var file = new BinaryFile
             {
                 FileName    = model.FileName,
                 AccessType  = model.AccessType,
@@ -78,7 +78,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
         /// </summary>
         public async Task<FileModel> UpdateAsync(Guid id, FileDataModel model, string authorId = null, string roleId = null)
         {
-            var foundItem = await _dataStore.GetAsync<U1BinaryFile, Guid>(id);
+            var foundItem = await _dataStore.GetAsync<BinaryFile, Guid>(id);
 
             if (foundItem != null)
             {
@@ -120,7 +120,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
         /// </summary>
         public async Task DeleteAsync(Guid id, string authorId = null, string roleId = null)
         {
-            var foundItem = await _dataStore.GetAsync<U1BinaryFile, Guid>(id);
+            var foundItem = await _dataStore.GetAsync<BinaryFile, Guid>(id);
 
             if (foundItem != null)
             {
@@ -132,7 +132,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
 
         public async Task<FileDataModel> FindByIdAsync(Guid id, string authorId = null, string roleId = null)
         {
-            var file = await _dataStore.GetAsync<U1BinaryFile, Guid>(id);
+            var file = await _dataStore.GetAsync<BinaryFile, Guid>(id);
 
             if (file == null)
                 throw new FileNotFoundException();
@@ -156,7 +156,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
         /// The disk name comes from hashing the entity Id, so the stored FileName never reaches the
         /// path. With checkFilePath false the path may not exist yet, as when writing.
         /// </summary>
-        private string CheckAndGetFilePath(U1BinaryFile fi, bool checkFilePath = true)
+        private string CheckAndGetFilePath(BinaryFile fi, bool checkFilePath = true)
         {
             if(fi == null)
                 throw new FileNotFoundException();
@@ -187,7 +187,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
         /// Throws UnauthorizedAccessException when the caller may not touch the file; an unknown
         /// access type throws ArgumentOutOfRangeException instead of granting access.
         /// </summary>
-        private void CheckAccess(U1BinaryFile file, string authorId, string roleId)
+        private void CheckAccess(BinaryFile file, string authorId, string roleId)
         {
             switch (file.AccessType)
             {
@@ -251,7 +251,7 @@ namespace EVSANO.FileStorage.FileSystem.Impl
         /// Reports whichever is later, creation or last change, so after an update this gives the
         /// change time.
         /// </summary>
-        private DateTime GetCreationTime(U1BinaryFile file)
+        private DateTime GetCreationTime(BinaryFile file)
         {
             return file.CreationTime > file.ChangedTime
                        ? file.CreationTime

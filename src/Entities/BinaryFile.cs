@@ -9,9 +9,9 @@ namespace EVSANO.FileStorage.FileSystem.Entities
     /// <summary>
     /// Id is set at construction, so a path can be derived before the store ever assigns one.
     /// </summary>
-    public class U1BinaryFile : BaseEntity<Guid>
+    public class BinaryFile : BaseEntity<Guid>
     {
-        public U1BinaryFile()
+        public BinaryFile()
         {
             Id = Guid.NewGuid();
         }
@@ -29,8 +29,8 @@ namespace EVSANO.FileStorage.FileSystem.Entities
     /// Yields null for a null file or null FileName, and an empty string when the name has no
     /// extension.
     /// </summary>
-    public static class U1BinaryFileExtension
+    public static class BinaryFileExtension
     {
-        public static string GetExtension(this U1BinaryFile file) => Path.GetExtension(file?.FileName);
+        public static string GetExtension(this BinaryFile file) => Path.GetExtension(file?.FileName);
     }
 }
