@@ -166,13 +166,12 @@ namespace EVSANO.FileStorage.FileSystem.Impl
                 throw new ArgumentException(nameof(fi.Id));
             
             var fileName = Hasher.GetHash(fi.Id.ToString());
-            var workingDirectory = _fileStorageDirectory;
 
             // Created on first use so a fresh storage directory needs no setup step.
-            if (!Directory.Exists(workingDirectory))
-                Directory.CreateDirectory(workingDirectory);
+            if (!Directory.Exists(_fileStorageDirectory))
+                Directory.CreateDirectory(_fileStorageDirectory);
             
-            var filePath = Path.Combine(workingDirectory, fileName);
+            var filePath = Path.Combine(_fileStorageDirectory, fileName);
 
             if (checkFilePath)
             {

@@ -19,8 +19,7 @@ namespace EVSANO.FileStorage.FileSystem.Utils
             var hash = md5.ComputeHash(byt);
             // An MD5 digest is 16 bytes, exactly what the Guid constructor needs; "N" formats it
             // without dashes.
-            var fileName = new Guid(hash).ToString("N");
-            return fileName;
+            return new Guid(hash).ToString("N");
         }
     }
 }
